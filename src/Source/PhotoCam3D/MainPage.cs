@@ -160,8 +160,8 @@ namespace PhotoCam3D
                 byte[] firstPixelBytes = BitConverter.GetBytes(firstBitmapPixels[i]);
                 byte[] secondPixelBytes = BitConverter.GetBytes(secondBitmapPixels[i]);
 
-                byte firstPixelGrayComponent = (byte)((firstPixelBytes[0] * 11 + firstPixelBytes[1] * 16 + firstPixelBytes[2] * 5) / 32);
-                byte secondPixelGrayComponent = (byte)((secondPixelBytes[0] * 11 + secondPixelBytes[1] * 16 + secondPixelBytes[2] * 5) / 32);
+                byte firstPixelGrayComponent = (byte)((firstPixelBytes[2] * 11 + firstPixelBytes[1] * 16 + firstPixelBytes[0] * 5) / 32);
+                byte secondPixelGrayComponent = (byte)((secondPixelBytes[2] * 11 + secondPixelBytes[1] * 16 + secondPixelBytes[0] * 5) / 32);
 
                 blackWhiteAnaglyphPixels[i] = (firstPixelBytes[3] << 24) | (secondPixelGrayComponent << 16) | (firstPixelGrayComponent << 8) | firstPixelGrayComponent;
             }
