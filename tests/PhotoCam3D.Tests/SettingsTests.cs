@@ -1,0 +1,66 @@
+using System.IO;
+using System.IO.IsolatedStorage;
+using Microsoft.Phone.Controls;
+using WindowsPhone;
+using Xunit;
+
+namespace PhotoCam3D.Tests
+{
+    public class SettingsTests : PhoneTest
+    {
+        private static (int, int) Selected(Phone phone)
+        {
+            return (((ListPicker)phone.Page.FindName("CameraFlashModeListPicker")).SelectedIndex,
+                    ((ListPicker)phone.Page.FindName("CameraShutterSoundListPicker")).SelectedIndex);
+        }
+
+        [Fact]
+        public void TheChosenSettingsAreKept()
+        {
+            var phone = Launch();
+            phone.Tap("Settings");
+            Assert.Contains("TextBlock: " + AppResources.SettingsPageTextBlockCameraFlashModeText, phone.Screen());
+            phone.Pick("CameraFlashModeListPicker", 2);
+            phone.Pick("CameraShutterSoundListPicker", 1);
+            phone.Back();
+            phone.Tap("Settings");
+            Assert.Equal((2, 1), Selected(phone));
+            phone.Close();
+
+            phone = Launch();
+            phone.Tap("Settings");
+            Assert.Equal((2, 1), Selected(phone));
+        }
+
+        [Fact]
+        public void AnUnknownStoredValueShowsTheDefaults()
+        {
+            IsolatedStorageSettings.ApplicationSettings["CameraFlashMode"] = "BRIGHT";
+            IsolatedStorageSettings.ApplicationSettings["CameraShutterSound"] = "LOUD";
+            IsolatedStorageSettings.ApplicationSettings.Save();
+            var phone = Launch();
+
+            phone.Tap("Settings");
+
+            Assert.Equal((0, 0), Selected(phone));
+        }
+
+        [Fact]
+        public void AShotUsesTheFlashModeAndPlaysNoSoundWhenItIsOff()
+        {
+            IsolatedStorageSettings.ApplicationSettings["CameraFlashMode"] = "AUTO";
+            IsolatedStorageSettings.ApplicationSettings["CameraShutterSound"] = "OFF";
+            IsolatedStorageSettings.ApplicationSettings.Save();
+            Phone.CameraFolder = Path.Combine(Folder, "camera");
+            Directory.CreateDirectory(Phone.CameraFolder);
+            using (Stream file = File.Create(Path.Combine(Phone.CameraFolder, "1.jpg"))) { WriteJpeg(file, 64, 48, (x, y) => 0); }
+            var phone = Launch();
+
+            phone.Tap("Capture");
+            phone.Tap("Capture");
+
+            Assert.Contains("flash Auto", Output.ToString());
+            Assert.DoesNotContain("sound:", Output.ToString());
+        }
+    }
+}
