@@ -1,4 +1,3 @@
-using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
@@ -15,15 +14,7 @@ namespace PhotoCam3D.Tests
 
         private void GiveCameraPictures(int count)
         {
-            Phone.CameraFolder = Path.Combine(Folder, "camera");
-            Directory.CreateDirectory(Phone.CameraFolder);
-            for (int i = 1; i <= count; i++)
-            {
-                using (Stream file = File.Create(Path.Combine(Phone.CameraFolder, i + ".jpg")))
-                {
-                    WriteJpeg(file, 2592, 1944, (x, y) => x < 1296 && y < 972 ? Red : Blue);
-                }
-            }
+            GiveCameraPictures(count, 2592, 1944, (x, y) => x < 1296 && y < 972 ? Red : Blue);
         }
 
         [Fact]

@@ -42,6 +42,17 @@ namespace PhotoCam3D.Tests
             bitmap.SaveJpeg(target, width, height, 0, 100);
         }
 
+        /// <summary>Gives the phone a camera whose pictures are 1.jpg to count.jpg.</summary>
+        protected void GiveCameraPictures(int count, int width, int height, Func<int, int, int> color)
+        {
+            Phone.CameraFolder = Path.Combine(Folder, "camera");
+            Directory.CreateDirectory(Phone.CameraFolder);
+            for (int i = 1; i <= count; i++)
+            {
+                using (Stream file = File.Create(Path.Combine(Phone.CameraFolder, i + ".jpg"))) { WriteJpeg(file, width, height, color); }
+            }
+        }
+
         protected static void WriteToStore(string name, int width, int height, Func<int, int, int> color)
         {
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())

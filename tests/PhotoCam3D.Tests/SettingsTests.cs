@@ -1,4 +1,3 @@
-using System.IO;
 using System.IO.IsolatedStorage;
 using Microsoft.Phone.Controls;
 using WindowsPhone;
@@ -12,6 +11,13 @@ namespace PhotoCam3D.Tests
         {
             return (((ListPicker)phone.Page.FindName("CameraFlashModeListPicker")).SelectedIndex,
                     ((ListPicker)phone.Page.FindName("CameraShutterSoundListPicker")).SelectedIndex);
+        }
+
+        private static void Store(string flashMode, string shutterSound)
+        {
+            IsolatedStorageSettings.ApplicationSettings["CameraFlashMode"] = flashMode;
+            IsolatedStorageSettings.ApplicationSettings["CameraShutterSound"] = shutterSound;
+            IsolatedStorageSettings.ApplicationSettings.Save();
         }
 
         [Fact]
@@ -35,9 +41,7 @@ namespace PhotoCam3D.Tests
         [Fact]
         public void AnUnknownStoredValueShowsTheDefaults()
         {
-            IsolatedStorageSettings.ApplicationSettings["CameraFlashMode"] = "BRIGHT";
-            IsolatedStorageSettings.ApplicationSettings["CameraShutterSound"] = "LOUD";
-            IsolatedStorageSettings.ApplicationSettings.Save();
+            Store("BRIGHT", "LOUD");
             var phone = Launch();
 
             phone.Tap("Settings");
@@ -48,12 +52,8 @@ namespace PhotoCam3D.Tests
         [Fact]
         public void AShotUsesTheFlashModeAndPlaysNoSoundWhenItIsOff()
         {
-            IsolatedStorageSettings.ApplicationSettings["CameraFlashMode"] = "AUTO";
-            IsolatedStorageSettings.ApplicationSettings["CameraShutterSound"] = "OFF";
-            IsolatedStorageSettings.ApplicationSettings.Save();
-            Phone.CameraFolder = Path.Combine(Folder, "camera");
-            Directory.CreateDirectory(Phone.CameraFolder);
-            using (Stream file = File.Create(Path.Combine(Phone.CameraFolder, "1.jpg"))) { WriteJpeg(file, 64, 48, (x, y) => 0); }
+            Store("AUTO", "OFF");
+            GiveCameraPictures(1, 64, 48, (x, y) => 0);
             var phone = Launch();
 
             phone.Tap("Capture");
