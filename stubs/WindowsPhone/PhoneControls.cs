@@ -147,14 +147,19 @@ namespace Microsoft.Phone.Controls
         public Uri Source { get; private set; }
         internal string Document { get; private set; }
 
-        /// <summary>Opens the file that the relative URI names in the app's isolated storage, as the phone's browser does.</summary>
+        /// <summary>Opens the file that the relative URI names in the app's isolated storage, as the phone's browser
+        /// does; where there is none, it shows nothing.</summary>
         public void Navigate(Uri uri)
         {
             Source = uri;
+            Document = null;
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-            using (var reader = new StreamReader(store.OpenFile(uri.OriginalString, FileMode.Open, FileAccess.Read)))
             {
-                Document = reader.ReadToEnd();
+                if (!store.FileExists(uri.OriginalString)) { return; }
+                using (var reader = new StreamReader(store.OpenFile(uri.OriginalString, FileMode.Open, FileAccess.Read)))
+                {
+                    Document = reader.ReadToEnd();
+                }
             }
         }
 
