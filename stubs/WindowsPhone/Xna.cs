@@ -26,7 +26,9 @@ namespace Microsoft.Xna.Framework.Audio
         public static SoundEffect FromStream(Stream stream)
         {
             var reader = new BinaryReader(stream, Encoding.ASCII);
-            if (new string(reader.ReadChars(4)) != "RIFF" || reader.ReadInt32() < 0 || new string(reader.ReadChars(4)) != "WAVE")
+            string riff = new string(reader.ReadChars(4));
+            reader.ReadInt32();
+            if (riff != "RIFF" || new string(reader.ReadChars(4)) != "WAVE")
             {
                 throw new ArgumentException("The stream is not a WAVE file.");
             }
