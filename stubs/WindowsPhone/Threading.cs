@@ -48,7 +48,6 @@ namespace System.Windows.Threading
         /// <summary>Runs the queued work on this (the UI) thread until nothing is queued or running.</summary>
         internal void Pump()
         {
-            SynchronizationContext.SetSynchronizationContext(Context);
             Stopwatch quiet = Stopwatch.StartNew();
             while (true)
             {
