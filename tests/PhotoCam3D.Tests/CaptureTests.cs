@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
@@ -35,6 +37,28 @@ namespace PhotoCam3D.Tests
             Assert.Equal(2, Output.ToString().Split("camera: shot 1296x972").Length - 1);
             Assert.Equal(2, Output.ToString().Split("sound: plays").Length - 1);
             Assert.Equal(972, Shown(phone, "ColorAnaglyphImage").PixelHeight);
+        }
+
+        [Fact]
+        public void ACameraPageLeftByBackIsLetGo()
+        {
+            GiveCameraPictures(1);
+            var phone = Launch();
+
+            WeakReference cameraPage = OpenAndLeaveTheCameraPage(phone);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            Assert.False(cameraPage.IsAlive);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static WeakReference OpenAndLeaveTheCameraPage(Phone phone)
+        {
+            phone.Tap("Capture");
+            var cameraPage = new WeakReference(phone.Page);
+            phone.Back();
+            return cameraPage;
         }
 
         [Theory]

@@ -64,8 +64,6 @@ namespace PhotoCam3D
                 needImageReduction = false;
             }
 
-            CameraButtons.ShutterKeyPressed += CameraButtons_ShutterKeyPressed;
-
             ApplicationBarIconButton captureApplicationBarIconButton = 
                 new ApplicationBarIconButton(new Uri("/Images/capture.png", UriKind.Relative));
             captureApplicationBarIconButton.Text = AppResources.ApplicationBarButtonCaptureText;
@@ -77,6 +75,8 @@ namespace PhotoCam3D
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);
+
+            CameraButtons.ShutterKeyPressed += CameraButtons_ShutterKeyPressed;
 
             firstBitmap  = null;
             secondBitmap = null;
@@ -171,6 +171,8 @@ namespace PhotoCam3D
         protected override void OnNavigatingFrom(NavigatingCancelEventArgs e)
         {
             base.OnNavigatingFrom(e);
+
+            CameraButtons.ShutterKeyPressed -= CameraButtons_ShutterKeyPressed;
 
             if (photoCamera != null)
             {
