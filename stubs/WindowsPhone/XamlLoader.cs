@@ -1,5 +1,5 @@
 // Stand-in of Silverlight's XAML parser (Application.LoadComponent): builds a page's or the application's XAML onto
-// the component, as shared/STANDIN.md says. Layout, fonts, brushes and attached properties have no renderer here
+// the component. Layout, fonts, brushes and attached properties have no renderer here
 // and are skipped.
 using System;
 using System.Collections;
