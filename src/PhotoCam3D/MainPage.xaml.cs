@@ -222,21 +222,17 @@ namespace PhotoCam3D
 
             if (!e.Cancelled && e.Error == null)
             {
-                WriteableBitmap colorAnaglyphImage = new WriteableBitmap((e.Result as GenTaskResult).anaglyph_width, (e.Result as GenTaskResult).anaglyph_height);
-                (e.Result as GenTaskResult).color_anaglyph_pixels.CopyTo(colorAnaglyphImage.Pixels, 0);
-                colorAnaglyphBitmap = colorAnaglyphImage;
+                colorAnaglyphBitmap = new WriteableBitmap((e.Result as GenTaskResult).anaglyph_width, (e.Result as GenTaskResult).anaglyph_height);
+                (e.Result as GenTaskResult).color_anaglyph_pixels.CopyTo(colorAnaglyphBitmap.Pixels, 0);
 
-                WriteableBitmap blackWhiteAnaglyphImage = new WriteableBitmap((e.Result as GenTaskResult).anaglyph_width, (e.Result as GenTaskResult).anaglyph_height);
-                (e.Result as GenTaskResult).black_white_anaglyph_pixels.CopyTo(blackWhiteAnaglyphImage.Pixels, 0);
-                blackWhiteAnaglyphBitmap = blackWhiteAnaglyphImage;
+                blackWhiteAnaglyphBitmap = new WriteableBitmap((e.Result as GenTaskResult).anaglyph_width, (e.Result as GenTaskResult).anaglyph_height);
+                (e.Result as GenTaskResult).black_white_anaglyph_pixels.CopyTo(blackWhiteAnaglyphBitmap.Pixels, 0);
 
-                WriteableBitmap parallelStereogramImage = new WriteableBitmap((e.Result as GenTaskResult).stereogram_width, (e.Result as GenTaskResult).stereogram_height);
-                (e.Result as GenTaskResult).parallel_stereogram_pixels.CopyTo(parallelStereogramImage.Pixels, 0);
-                parallelStereogramBitmap = parallelStereogramImage;
+                parallelStereogramBitmap = new WriteableBitmap((e.Result as GenTaskResult).stereogram_width, (e.Result as GenTaskResult).stereogram_height);
+                (e.Result as GenTaskResult).parallel_stereogram_pixels.CopyTo(parallelStereogramBitmap.Pixels, 0);
 
-                WriteableBitmap crossStereogramImage = new WriteableBitmap((e.Result as GenTaskResult).stereogram_width, (e.Result as GenTaskResult).stereogram_height);
-                (e.Result as GenTaskResult).cross_stereogram_pixels.CopyTo(crossStereogramImage.Pixels, 0);
-                crossStereogramBitmap = crossStereogramImage;
+                crossStereogramBitmap = new WriteableBitmap((e.Result as GenTaskResult).stereogram_width, (e.Result as GenTaskResult).stereogram_height);
+                (e.Result as GenTaskResult).cross_stereogram_pixels.CopyTo(crossStereogramBitmap.Pixels, 0);
 
                 ColorAnaglyphImage.Source = colorAnaglyphBitmap;
                 BlackWhiteAnaglyphImage.Source = blackWhiteAnaglyphBitmap;
